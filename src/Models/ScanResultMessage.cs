@@ -1,0 +1,8 @@
+namespace PelriRia.Models
+{
+    public class ScanResultMessage
+    {
+        public EAccessResult result { get; set; }
+        public string message { get; set; }
+    }
+}
