@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
 using PelriRia.Models;
-using TalriVanScanning.API.Exceptions;
 
 namespace PelriRia
 {

@@ -9,6 +9,18 @@ using System.Net;
 
 namespace PelriRia
 {
+    public class ServiceException : Exception
+    {
+        public int Code { get; set; }
+
+        public ServiceException(int code, string message): base(message)
+        {
+            Code = code;
+        }
+
+        public ServiceException(int code) { this.Code = code; }
+    }
+
     public class PTService
     {
         HttpClient client;
@@ -19,7 +31,10 @@ namespace PelriRia
         public PTService()
         {
             client = new HttpClient();
-            client.BaseAddress = new Uri("https://ticketing.example/api/");
+            client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("PT_SERVICE_URL") ?? "https://ticketing.example/api/");
+
+            client.DefaultRequestHeaders.Accept.Clear();
+            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
         }
 
         public async Task<CheckpointData> GetInfo()

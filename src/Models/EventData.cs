@@ -1,0 +1,7 @@
+namespace PelriRia.Models
+{
+    public class EventData
+    {
+        public string EventName { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PelriRia.Models
+{
+    public class LoginResult
+    {
+        public string accessToken { get; set; }
+    }
+}
