@@ -91,7 +91,7 @@ namespace PelriRia
 
         private async void SetCheckpointData()
         {
-
+            HideCheckpointSpinner();
             var data = controller.CheckpointData;
             if(data == null)
             {
@@ -122,7 +122,6 @@ namespace PelriRia
                     ExitScan.IsEnabled = data.AllowExit;
                 });
             }
-            HideCheckpointSpinner();
 
         }
 
