@@ -98,7 +98,7 @@ namespace Phone
                 switch (element)
                 {
                     case Label label when !string.IsNullOrEmpty(label.Text):
-                        screen.AppendLine("  label: " + label.Text);
+                        screen.AppendLine("  label: " + label.Text.Replace("\n", "\n    "));
                         break;
                     case Button button:
                         screen.AppendLine("  button: " + button.Text + (button.IsEnabled ? "" : " (disabled)"));
