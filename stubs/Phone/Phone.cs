@@ -1,6 +1,6 @@
 // Stand-in for the phone the app runs on (no Xamarin.Forms platform backend is served here): it
 // starts App, drives the page lifecycle as a phone does, answers alerts, and plays the screen,
-// touch, the back key and the camera through the actions below. It renders nothing.
+// touch, the back key, the navigation bar's back arrow and the camera through the actions below. It renders nothing.
 using System.Reflection;
 using System.Text;
 using PelriRia;
@@ -80,6 +80,13 @@ namespace Phone
         public void Back() => platform.Run(() =>
         {
             (app.MainPage.Navigation.ModalStack.LastOrDefault() ?? app.MainPage).SendBackButtonPressed();
+        });
+
+        /// <summary>The navigation bar's back arrow: pops the page without asking it; modal pages have none.</summary>
+        public void Up() => platform.Run(() =>
+        {
+            if (app.MainPage.Navigation.ModalStack.Count == 0)
+                app.MainPage.Navigation.PopAsync();
         });
 
         /// <summary>The first visible element of that type on the top page.</summary>

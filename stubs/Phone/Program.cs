@@ -1,5 +1,6 @@
 // Starts the app on the phone stand-in (Phone.cs) and reads one action a line from standard input:
-// tap TEXT, type TEXT, enter, switch, scan TEXT, back. After each, once the app has gone quiet, it
+// tap TEXT, type TEXT, enter, switch, scan TEXT, back, up
+// (the navigation bar's back arrow). After each, once the app has gone quiet, it
 // prints the screen.
 using var phone = new Phone.Phone();
 phone.WaitQuiet();
@@ -20,6 +21,7 @@ while ((line = Console.ReadLine()) != null)
             case "switch": phone.Switch(); break;
             case "scan": phone.Scan(text); break;
             case "back": phone.Back(); break;
+            case "up": phone.Up(); break;
             default: throw new InvalidOperationException("unknown action: " + line);
         }
     }
