@@ -34,7 +34,7 @@ namespace PelriRia
                 try
                 {
                     SetCheckpointSpinner();
-                    if (controller.GetData().Result)
+                    if (controller.GetData().GetAwaiter().GetResult())
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -50,6 +50,7 @@ namespace PelriRia
 
 
                     SetCheckpointData();
+                    controller.CheckpointChanged -= Controller_CheckpointChanged;
                     controller.CheckpointChanged += Controller_CheckpointChanged;
 
                 }
@@ -59,7 +60,10 @@ namespace PelriRia
                 }
                 catch (Exception)
                 {
-                    DisplayAlert("PelriRia", "Er heeft zich een onverwachte fout voorgedaan. Gelieve opnieuw te proberen.", "OK");
+                    Device.BeginInvokeOnMainThread(async () =>
+                    {
+                        await DisplayAlert("PelriRia", "Er heeft zich een onverwachte fout voorgedaan. Gelieve opnieuw te proberen.", "OK");
+                    });
                 }
             });
             

@@ -1,8 +1,8 @@
 /*
  * Shows a camera page that reads only QR codes, with a torch-toggle overlay stacked on the scanner
  * inside the ScanView grid. The constructor wires up the scan and flash events, and the lifecycle
- * overrides switch analysis on when the page appears and off when it leaves. A read stops
- * analysis, then opens a result page with the shared controller and the decoded text.
+ * overrides switch the camera and analysis on when the page appears and off when it leaves. A read
+ * stops analysis, then opens a result page with the shared controller and the decoded text.
  */
 using System;
 
@@ -100,12 +100,13 @@ namespace PelriRia
         protected override void OnDisappearing()
         {
             view.IsAnalyzing = false;            
+            view.IsScanning = false;
             base.OnDisappearing();
         }
 
         protected override bool OnBackButtonPressed()
         {
-            // Back stops the camera itself, while OnDisappearing only pauses analysis.
+            // Back stops the camera itself, as OnDisappearing does.
             view.IsScanning = false;
 
             return base.OnBackButtonPressed();

@@ -105,14 +105,17 @@ namespace PelriRia
 			{
 				Device.BeginInvokeOnMainThread(() =>
 				{
+					if (timeout == null)
+						return;
+					ViewModel.Seconds--;
 					if (ViewModel.Seconds <= 0)
 					{
 						timeout?.Change(10000, 10000);
 						timeout?.Dispose();
+						timeout = null;
 						Navigation.PopModalAsync();
 					}
 				});
-				ViewModel.Seconds--;
 			}, new object(), 1000, 1000);
 		}
 
@@ -142,12 +145,14 @@ namespace PelriRia
 		protected override bool OnBackButtonPressed()
 		{
 			timeout?.Dispose();
+			timeout = null;
 			return base.OnBackButtonPressed();
 		}
 
 		async void ReturnToScanning(object sender, EventArgs e)
 		{
 			timeout?.Dispose();
+			timeout = null;
 			await Navigation.PopModalAsync(false);
 		}
 	}

@@ -62,7 +62,7 @@ public class AppTests : IAsyncLifetime
     }
 
     [Fact]
-    public void OpenApp_WithNoCheckpointHidesDetails_AndAfterRegistrationLogsInByItself()
+    public async Task OpenApp_WithNoCheckpointHidesDetails_AfterRegistrationLogsInByItself_AndStopsLoadingWhenTheServiceIsDown()
     {
         var screen = Shows("[MainPage", "button: Start met scannen (disabled)");
         Assert.DoesNotContain("Evenement", screen);
@@ -72,6 +72,11 @@ public class AppTests : IAsyncLifetime
         phone = new Phone.Phone();
         Shows("[MainPage", "label: Zomerfeest 2026", "label: Hoofdingang", "label: Festivalterrein",
             "switch: off\n", "button: Start met scannen\n");
+
+        await service.StopAsync();
+        phone.Dispose();
+        phone = new Phone.Phone();
+        Assert.DoesNotContain("spinner", Shows("[MainPage", "label: Evenement"));
     }
 
     [Fact]
@@ -91,6 +96,13 @@ public class AppTests : IAsyncLifetime
         phone.Tap("OK");
         Shows("[ScanCode");
         Assert.Contains("[ScanResult, Red]\n  label: Reeds binnen", ScanTicket(AnPeeters));
+
+        phone.Tap("OK");
+        Shows("[ScanCode");
+        var camera = phone.Find<ZXingScannerView>();
+        phone.Up();
+        Shows("[MainPage");
+        Assert.False(camera.IsScanning);
     }
 
     [Fact]
