@@ -64,6 +64,7 @@ public class AppTests : IAsyncLifetime
     [Fact]
     public async Task OpenApp_WithNoCheckpointHidesDetails_AfterRegistrationLogsInByItself_AndStopsLoadingWhenTheServiceIsDown()
     {
+        phone.WaitQuiet();
         var screen = Shows("[MainPage", "button: Start met scannen (disabled)");
         Assert.DoesNotContain("Evenement", screen);
         Register(Hoofdingang, "1234");
@@ -76,6 +77,7 @@ public class AppTests : IAsyncLifetime
         await service.StopAsync();
         phone.Dispose();
         phone = new Phone.Phone();
+        phone.WaitQuiet();
         Assert.DoesNotContain("spinner", Shows("[MainPage", "label: Evenement"));
     }
 
