@@ -1,6 +1,7 @@
 // Stand-in for the phone the app runs on (no Xamarin.Forms platform backend is served here): it
 // starts App, drives the page lifecycle as a phone does, answers alerts, and plays the screen,
-// touch, the back key, the navigation bar's back arrow and the camera through the actions below. It renders nothing.
+// touch, the back key, the navigation bar's back arrow and the camera through the actions below.
+// It renders nothing.
 using System.Reflection;
 using System.Text;
 using PelriRia;

@@ -1,7 +1,6 @@
 // Starts the app on the phone stand-in (Phone.cs) and reads one action a line from standard input:
-// tap TEXT, type TEXT, enter, switch, scan TEXT, back, up
-// (the navigation bar's back arrow). After each, once the app has gone quiet, it
-// prints the screen.
+// tap TEXT, type TEXT, enter, switch, scan TEXT, back, up (the navigation bar's back arrow). After
+// each, once the app has gone quiet, it prints the screen.
 using var phone = new Phone.Phone();
 phone.WaitQuiet();
 Console.Write(phone.Screen());
