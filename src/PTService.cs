@@ -151,8 +151,6 @@ namespace PelriRia
 
         private async Task<RequestResult> DoRequest(Func<Task<HttpResponseMessage>> todo)
         {
-            RequestResult result = new RequestResult();
-
 
             try
             {
@@ -178,10 +176,7 @@ namespace PelriRia
                 string jsonResult = await httpResult.Content.ReadAsStringAsync();
 
 
-                result = JsonConvert.DeserializeObject<RequestResult>(jsonResult);
-
-
-                return result;
+                return JsonConvert.DeserializeObject<RequestResult>(jsonResult);
 
 
             }

@@ -37,8 +37,7 @@ namespace PelriRia
                     return false;
 
                 }
-                var guidStr = code.Substring(4, code.Length - 4);
-                checkpointId = guidStr;
+                checkpointId = code.Substring(4, code.Length - 4);
                 return true;
             } else
             {

@@ -25,13 +25,12 @@ namespace PelriRia
 
 		bool AnalyzeCode(string code)
 		{
-			var fixedCode = code;
-			if (fixedCode.Length < 24)
+			if (code.Length < 24)
 			{
 				SetResult(new ScanResultMessage { result = EAccessResult.InvalidIdentification });
 				return false;
 			}
-			var prefix = fixedCode.Substring(0, 4);
+			var prefix = code.Substring(0, 4);
 			if (prefix != "PT:=")
 			{
 				SetResult(new ScanResultMessage { result = EAccessResult.InvalidIdentification });
@@ -39,7 +38,7 @@ namespace PelriRia
 			}
 			try
 			{
-				codeToSend = fixedCode.Substring(4, fixedCode.Length - 4);
+				codeToSend = code.Substring(4, code.Length - 4);
 				return true;
 			}
 			catch (Exception)
