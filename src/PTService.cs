@@ -149,22 +149,22 @@ namespace PelriRia
         }
 
 
-        private async Task<RequestResult> DoRequest(Func<Task<HttpResponseMessage>> todo)
+        private async Task<RequestResult> DoRequest(Func<Task<HttpResponseMessage>> request)
         {
 
             try
             {
 
 
-                HttpResponseMessage httpResult = await todo();
+                HttpResponseMessage httpResult = await request();
 
                 if (httpResult.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     //force new login
                     
                     token = null;
-                    client.DefaultRequestHeaders.Authorization = default(AuthenticationHeaderValue);
-                    return new RequestResult(RequestState.NotAuth, $" Please authenticate", 0);
+                    client.DefaultRequestHeaders.Authorization = null;
+                    return new RequestResult(RequestState.NotAuth, " Please authenticate", 0);
 
                 }
 
@@ -183,7 +183,7 @@ namespace PelriRia
             catch (HttpRequestException)
             {
 
-                return new RequestResult(RequestState.Failed, $"Unable to connect to server", -5);
+                return new RequestResult(RequestState.Failed, "Unable to connect to server", -5);
             }
 
 
