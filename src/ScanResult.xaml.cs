@@ -109,7 +109,6 @@ namespace PelriRia
 					ViewModel.Seconds--;
 					if (ViewModel.Seconds <= 0)
 					{
-						timeout?.Change(10000, 10000);
 						timeout?.Dispose();
 						timeout = null;
 						Navigation.PopModalAsync();
